@@ -11,6 +11,7 @@ using System.IO;
 using System.Collections;
 using app2.utils;
 using app2.contextContr;
+using AppContext = app2.contextContr.AppContext;
 using app2.customGui;
 using app2.dataManipulation;
 using app_odmerovaFullFR.customGui;

@@ -5,17 +5,17 @@ using System.Collections;
 using System.Drawing;
 using System.Globalization;
 
-using Redas.All.ClassLibrary.Comunication.RedasMeter;
+using static Redas.All.ClassLibrary.Comunication.RedasMeter;
 
 using app2.dataManipulation;
 
-using Parcel_2006;
 
 using System.IO;
 using Redas.All.ClassLibrary.Comunication;
 using storageUtils;
 using EmailUtilsMy;
 using app2.gui;
+using app2.security;
 
 namespace app2.contextContr
 {

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Drawing;
 
 using System.Reflection;
-using Samples.AddressType1;
 
 using app2.dataManipulation;
 using app2.customGui;

@@ -7,6 +7,7 @@ namespace app2.loginProcess
     using storageUtils;
     using System.Xml;
     using app2.contextContr;
+    using AppContext = app2.contextContr.AppContext;
     using app2.dataManipulation;
     using app2.utils;
 

@@ -1,4 +1,5 @@
 using app2.contextContr;
+using AppContext = app2.contextContr.AppContext;
 using app2.dataManipulation;
 using System;
 

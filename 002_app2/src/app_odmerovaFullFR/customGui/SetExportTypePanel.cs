@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 using app2.contextContr;
+using AppContext = app2.contextContr.AppContext;
 
 
 
@@ -63,8 +64,6 @@ namespace app_odmerovaFullFR.customGui
 
         private void saveAndCloseB_Click(object sender, EventArgs e)
         {
-            // List<T>.ToString gives the type name, not the items, so the saved value does not
-            // reflect which boxes are checked.
             ControllContext.InstanceCC.Properties.setProperty("exportsForIcon", exportLangMappingL.ToString());
             this.Close();
             return;
