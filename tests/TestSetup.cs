@@ -16,10 +16,17 @@ namespace app2.Tests
     {
         static bool started;
 
+        /// <summary>Folder the RF adapter stand-in reads its meter files from.</summary>
+        public static readonly string MetersDir = Path.Combine(Path.GetTempPath(), "app2_meters_" + Guid.NewGuid().ToString("N"));
+
         public static ControllContext Start()
         {
             if (!started)
             {
+                Directory.CreateDirectory(MetersDir);
+                // The adapter stand-in answers on this port, so detection at start finds it.
+                Environment.SetEnvironmentVariable("REDAS_STUB_METERS", MetersDir);
+                Environment.SetEnvironmentVariable("REDAS_STUB_PORT", "COM7");
                 Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
                 ControllContext.setCurrentWorkingDirectory();
                 FileUtilsLib.prepareLogStructure();
