@@ -873,8 +873,8 @@ namespace app2
 
         /// <summary>
         /// Replaces the port submenu with the given list. A port counts as the adapter when its
-        /// trimmed text equals STRING_OK, and the untrimmed string is stored as COMM_PORT. If no
-        /// entry matches, a message box is shown.
+        /// text ends with " " + STRING_OK, and its name becomes CommPort, the port readings use. If
+        /// no entry matches, a message box is shown.
         /// </summary>
         public void setComPots(ArrayList comPorts)
 		{
@@ -890,9 +890,9 @@ namespace app2
 				mi.Click += new EventHandler(this.comSelect_Click);
 				commPortsA.Add(mi);
 				commPortMI.MenuItems.Add(mi);
-				if(port.Trim().Equals(AppContext.STRING_OK))
+				if(port.Trim().EndsWith(" " + AppContext.STRING_OK))
                     {
-                        AppContext.COMM_PORT = port;
+                        AppContext.InstanceAC.CommPort = port.Split(' ')[0];
 					foundAdapter  = true;
                     }
 			}
@@ -926,7 +926,7 @@ namespace app2
 			}
 
 			((MenuItem)obj).Checked = true;
-			AppContext.InstanceAC.CommPort = ((MenuItem)obj).Text;
+			AppContext.InstanceAC.CommPort = ((MenuItem)obj).Text.Split(' ')[0];
 		}
 
 		private void menualMeasureDev_Changed(Object obj, EventArgs ea)

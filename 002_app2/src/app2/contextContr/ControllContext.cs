@@ -993,7 +993,7 @@ namespace app2.contextContr{
         }
 
         /// <summary>
-        /// Service commands go only to devices not yet read (below Exported) and without address or
+        /// Service commands go only to devices already read (below Exported) and without address or
         /// ID errors, on the device list or in the main value views. The user confirms with the
         /// device count before the commands are sent.
         /// </summary>
