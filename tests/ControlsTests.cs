@@ -396,6 +396,7 @@ namespace app2.Tests
             try
             {
                 CheckBox[] boxes = panel.Controls.OfType<CheckBox>().ToArray();
+                Assert.Equal(6, boxes.Length);
                 Assert.Equal(items.Select(i => i.Message), boxes.Select(b => b.Text));
                 for (int i = 0; i < boxes.Length; i++)
                 {

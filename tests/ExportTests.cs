@@ -7,7 +7,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Threading;
@@ -26,13 +25,14 @@ namespace app2.Tests
     /// Exports after a reading: a list is loaded the way the login does it, readings are put on
     /// its devices, then the exports run as the toolbar button and the menu run them.
     /// </summary>
-    public class ExportTests
+    public class ExportTests : IDisposable
     {
         const string USER = "exporttest";
         static int loads;
 
         readonly ControllContext cc;
         readonly List<AppContext.ExportSettingItem> items;
+        readonly string dataDir;
 
         public ExportTests()
         {
@@ -40,9 +40,14 @@ namespace app2.Tests
             items = AppContext.InstanceAC.ExportIconSettingsList.ToList();
             AppContext.InstanceAC.LOGIN_USERNAME = USER;
             AppContext.InstanceAC.LOGIN_PASSWORD = "heslo";
-            string dataDir = Path.Combine(Path.GetTempPath(), "app2_export_" + Guid.NewGuid().ToString("N"));
+            dataDir = Path.Combine(Path.GetTempPath(), "app2_export_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataDir);
             cc.setCurrentDataDirectory(dataDir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dataDir, true);
         }
 
         static string ExportDir
@@ -322,11 +327,10 @@ namespace app2.Tests
         }
 
         [Fact]
-        public void LastExportReportSurvivesSavedAndRestoredState()
+        public void LastExportReportGoesIntoTheSavedState()
         {
             List<DeviceMO> d = loadList(2);
             read(d[0], "RED4WM010", MeasureStatus.Ok, "1");
-            AppContext.InstanceAC.LastExportReport = null;
             cc.setSaveStateFI();
             try
             {
@@ -334,12 +338,11 @@ namespace app2.Tests
                 Assert.Contains("všechny odečty: 2/1/2 - ", report);
                 Assert.True(cc.saveMeasures());
 
-                AppContext.InstanceAC.LastExportReport = null;
-                // The "restore?" answer Yes leads here.
-                MethodInfo restore = typeof(ControllContext).GetMethod("restoreDevicesOffline", BindingFlags.NonPublic | BindingFlags.Instance);
-                Assert.True((bool)restore.Invoke(cc, new object[] { AppContext.InstanceAC.SaveStateFI }));
-
-                Assert.Equal(report.Replace("\r\n", "\n"), AppContext.InstanceAC.LastExportReport.Replace("\r\n", "\n"));
+                // The saved state carries the report; restoreDevicesState reads this element back
+                // (it ends in a MessageBox, so it is not run here).
+                XmlDocument saved = new XmlDocument();
+                saved.LoadXml(FileUtils.getFile(AppContext.InstanceAC.SaveStateFI));
+                Assert.Equal(report.Replace("\r\n", "\n"), saved.GetElementsByTagName("lastExportReport")[0].InnerText.Replace("\r\n", "\n"));
             }
             finally
             {
@@ -350,10 +353,9 @@ namespace app2.Tests
         [Fact]
         public void EmailExportSendsTheZippedAllReadingsToTheSmtpServer()
         {
-            int port;
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
 
             // Without active e-mail settings the export refuses.

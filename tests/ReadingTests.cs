@@ -48,6 +48,8 @@ namespace app2.Tests
             AppContext.InstanceAC.CheckComPorts = true;
             AppContext.InstanceAC.CommPort = commPort;
             shortCmdMI().Checked = false;
+            AppContext.InstanceAC.SettingBackFlow.ActualVal = AppContext.InstanceAC.SettingBackFlow.DefVal;
+            AppContext.InstanceAC.SettingConsumpDiff.ActualVal = AppContext.InstanceAC.SettingConsumpDiff.DefVal;
         }
 
         /// <summary>A device of the list: its RF address and id are unique over the run.</summary>
@@ -217,9 +219,11 @@ namespace app2.Tests
         [Fact]
         public void RecordOnAHouseReadsEachDeviceStoresItAndUpdatesEveryLevel()
         {
-            Dev[] d = login("1", "1", "2");
+            Dev[] d = login("1", "1", "2", "2");
             meter(d[0], "1.8.2(0.000*m3)");
             meter(d[1], "C.47(3.6*V)");
+            // An answer without the identification line: the connection was not completed.
+            File.WriteAllText(Path.Combine(TestApp.MetersDir, d[3].Addr + ".txt"), "C.1(" + d[3].Id + ")\r\n");
 
             record();
 
@@ -227,6 +231,7 @@ namespace app2.Tests
             Assert.Equal("Ano", r[d[0].Id]);
             Assert.Equal("Ano", r[d[1].Id]);
             Assert.Equal("Spoj. nenavázáno(1/0)", r[d[2].Id]);
+            Assert.Equal("Spoj. nedokončeno(1/1)", r[d[3].Id]);
             Assert.Equal("Čtecí" + loads + " 1, 2, Jan Novák2", shown().Items.Cast<ListViewItem>().First(l => l.Text == d[2].Id).SubItems[1].Text);
             Assert.Equal("00012.345*m3", d[0].Mo.MeasureValues["1.8.0"]);
             Assert.Equal("RED4WM010", d[0].Mo.DeviceType);
@@ -238,7 +243,7 @@ namespace app2.Tests
             ListViewItem[] flats = shown().Items.Cast<ListViewItem>().OrderBy(l => l.Text).ToArray();
             Assert.Equal("2 / 2", flats[0].SubItems[3].Text);
             Assert.Equal(AppContext.COLOR_MEASURE_DONE, flats[0].BackColor);
-            Assert.Equal("0 / 1", flats[1].SubItems[3].Text);
+            Assert.Equal("0 / 2", flats[1].SubItems[3].Text);
             Assert.Equal(AppContext.COLOR_MEASURE_EMPTY, flats[1].BackColor);
 
             // "Uložení stavu" keeps the readings.

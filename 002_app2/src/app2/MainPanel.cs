@@ -842,8 +842,8 @@ namespace app2
 		/// <summary>
 		/// Rebuilds the port submenu from scratch. The detect and auto-check items always come
 		/// first, followed by one entry per port. AppContext.CommPort is overwritten on each
-		/// iteration, so it ends as the last port the system reports. With no ports it is left
-		/// unchanged.
+		/// iteration, so it ends as the last port the RF library reports (the serial ports, then the
+		/// adapter's). With no ports it is left unchanged.
 		/// </summary>
 		private void checkComPorts()
 		{
@@ -859,7 +859,7 @@ namespace app2
 			this.commPortMI.MenuItems.Add(comPortCheckMI);
 			
 			MenuItem mi;
-			string[] portsA = SerialPort.GetPortNames();
+			string[] portsA = Redas.All.ClassLibrary.Comunication.RedasMeter.getPortNames();
 			foreach(string port in portsA)
 			{
 				mi = new MenuItem();

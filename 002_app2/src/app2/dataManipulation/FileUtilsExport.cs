@@ -56,12 +56,7 @@ namespace app2.dataManipulation{
         /// The text of a single-file export, without writing or marking anything.
         /// </summary>
         public static string measuresSimpleToSingleFile(Hashtable allDevicesDMO_HT, MeasureStatus measureStatus, List<MeasureStatus> statusNotReadToExportL, StateHolderMy stateHolderMy){
-            SortedDictionary<string, List<string>> devicesByType = selectDevicesByType(allDevicesDMO_HT, measureStatus, statusNotReadToExportL, stateHolderMy);
-            StringBuilder sb = new StringBuilder();
-            foreach(string deviceType in devicesByType.Keys){
-                appendDevicesOfType(sb, allDevicesDMO_HT, deviceType, devicesByType[deviceType]);
-            }
-            return sb.ToString();
+            return devicesToText(allDevicesDMO_HT, selectDevicesByType(allDevicesDMO_HT, measureStatus, statusNotReadToExportL, stateHolderMy));
         }
 
         /// <summary>
@@ -277,6 +272,13 @@ namespace app2.dataManipulation{
         }
 
         private static FileInfo storeSingleFile(Hashtable allDevicesDMO_HT, SortedDictionary<string, List<string>> devicesByType, string fileTypeName, DateTime time){
+            return storeExportText(getExportFI(fileTypeName, null, time, ".txt"), devicesToText(allDevicesDMO_HT, devicesByType));
+        }
+
+        /// <summary>
+        /// The sections of all device types, an empty line between two sections.
+        /// </summary>
+        private static string devicesToText(Hashtable allDevicesDMO_HT, SortedDictionary<string, List<string>> devicesByType){
             StringBuilder sb = new StringBuilder();
             foreach(string deviceType in devicesByType.Keys){
                 if(sb.Length > 0){
@@ -284,7 +286,7 @@ namespace app2.dataManipulation{
                 }
                 appendDevicesOfType(sb, allDevicesDMO_HT, deviceType, devicesByType[deviceType]);
             }
-            return storeExportText(getExportFI(fileTypeName, null, time, ".txt"), sb.ToString());
+            return sb.ToString();
         }
 
         /// <summary>
