@@ -296,6 +296,8 @@ namespace app2.Tests
             cc.incrementDeviceReadAttemptByRFAddr("2005");
             cc.setStatusNotCompleted("2005");
 
+            // "Stav" -> "Uložení stavu" is the menu way to this save.
+            Assert.Contains(Get<MenuItem>(cc.MainPanel, "menuMeasuresMI").MenuItems.Cast<MenuItem>(), mi => mi.Text == "Uložení stavu");
             Assert.True(cc.saveMeasures());
 
             // One file per list, named with the count of read devices.

@@ -553,6 +553,7 @@ namespace app2
 			saveMeasuresMI = new MenuItem();
 			saveMeasuresMI.Text = "Uložení stavu";
 			saveMeasuresMI.Click += new EventHandler(controlContext.saveMeasures_Click);
+			menuMeasuresMI.MenuItems.Add(saveMeasuresMI);
 			
 
 			exportDataMI = new MenuItem();
