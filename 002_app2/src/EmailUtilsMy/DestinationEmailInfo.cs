@@ -1,12 +1,9 @@
-using System;
-
 namespace EmailUtilsMy
 {
     /// <summary>
     /// Where the e-mail export goes: SMTP host and port, sender and recipient, taken from the
     /// measurement list.
     /// </summary>
-    [Serializable]
     public class DestinationEmailInfo
     {
         public DestinationEmailInfo(string smtpHost, int smtpPort, string from, string to, bool active)
