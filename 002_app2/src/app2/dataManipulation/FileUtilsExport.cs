@@ -382,11 +382,7 @@ namespace app2.dataManipulation{
             sb.Append(FileUtilsLib.prepareMeasureDataMeasuresExport_NEW().FullName).Append(Path.DirectorySeparatorChar);
             sb.Append(AppContext.InstanceAC.LOGIN_USERNAME).Append("_").Append(fileTypeName);
             if(deviceType != null){
-                string typePart = AppContext.DEVICE_TYPE_UNKNOWN.Equals(deviceType) ? FILE_NAME_UNKNOWN_TYPE : deviceType;
-                foreach(char c in "\\/:*?\"<>| "){
-                    typePart = typePart.Replace(c, '_');
-                }
-                sb.Append("_").Append(typePart);
+                sb.Append("_").Append(AppContext.DEVICE_TYPE_UNKNOWN.Equals(deviceType) ? FILE_NAME_UNKNOWN_TYPE : deviceType);
             }
             sb.Append("_").Append(string.Format(AppContext.PARSE_DATE_TIME, time));
             string basePath = sb.ToString();

@@ -48,7 +48,6 @@ namespace app2.dataManipulation{
             valueTBs = new TextBox[SETTING_NAMES.Length];
             rangeLBs = new Label[SETTING_NAMES.Length];
             Label label;
-            Button bt;
             int top;
 
             for(int i = 0; i < SETTING_NAMES.Length; i++){
@@ -65,14 +64,7 @@ namespace app2.dataManipulation{
                 rangeLBs[i].Size = new Size(170, 20);
                 this.Controls.Add(rangeLBs[i]);
 
-                bt = new Button();
-                bt.Text = "-";
-                bt.Name = "down_" + SETTING_NAMES[i];
-                bt.Tag = i;
-                bt.Location = new Point(10, top + 25);
-                bt.Size = new Size(45, 35);
-                bt.Click += new EventHandler(minus_Click);
-                this.Controls.Add(bt);
+                addButton("-", "down_" + SETTING_NAMES[i], 10, top + 25, 45, 35, minus_Click).Tag = i;
 
                 valueTBs[i] = new TextBox();
                 valueTBs[i].Name = SETTING_NAMES[i];
@@ -80,23 +72,8 @@ namespace app2.dataManipulation{
                 valueTBs[i].Size = new Size(120, 25);
                 this.Controls.Add(valueTBs[i]);
 
-                bt = new Button();
-                bt.Text = "+";
-                bt.Name = "up_" + SETTING_NAMES[i];
-                bt.Tag = i;
-                bt.Location = new Point(185, top + 25);
-                bt.Size = new Size(45, 35);
-                bt.Click += new EventHandler(plus_Click);
-                this.Controls.Add(bt);
-
-                bt = new Button();
-                bt.Text = "výchozí";
-                bt.Name = "default_" + SETTING_NAMES[i];
-                bt.Tag = i;
-                bt.Location = new Point(240, top + 25);
-                bt.Size = new Size(100, 35);
-                bt.Click += new EventHandler(default_Click);
-                this.Controls.Add(bt);
+                addButton("+", "up_" + SETTING_NAMES[i], 185, top + 25, 45, 35, plus_Click).Tag = i;
+                addButton("výchozí", "default_" + SETTING_NAMES[i], 240, top + 25, 100, 35, default_Click).Tag = i;
             }
 
             top = 10 + SETTING_NAMES.Length * 75;
@@ -118,23 +95,21 @@ namespace app2.dataManipulation{
             clrRemRitnCB.Size = new Size(450, 25);
             this.Controls.Add(clrRemRitnCB);
 
-            bt = new Button();
-            bt.Text = "Uložit";
-            bt.Name = "save";
-            bt.Location = new Point(250, top + 100);
-            bt.Size = new Size(200, 50);
-            bt.Click += new EventHandler(save_Click);
-            this.Controls.Add(bt);
-
-            bt = new Button();
-            bt.Text = AppContext.STR_CANCEL;
-            bt.Name = "cancel";
-            bt.Location = new Point(10, top + 100);
-            bt.Size = new Size(200, 50);
-            bt.Click += new EventHandler(cancel_Click);
-            this.Controls.Add(bt);
+            addButton("Uložit", "save", 250, top + 100, 200, 50, save_Click);
+            addButton(AppContext.STR_CANCEL, "cancel", 10, top + 100, 200, 50, cancel_Click);
 
             this.ResumeLayout(false);
+        }
+
+        private Button addButton(string text, string name, int x, int y, int width, int height, EventHandler click){
+            Button bt = new Button();
+            bt.Text = text;
+            bt.Name = name;
+            bt.Location = new Point(x, y);
+            bt.Size = new Size(width, height);
+            bt.Click += click;
+            this.Controls.Add(bt);
+            return bt;
         }
 
         /// <summary>
