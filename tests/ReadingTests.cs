@@ -437,19 +437,29 @@ namespace app2.Tests
         {
             Dev[] d = login("1");
             string newAddr = (4100000 + loads * 100 + 50).ToString();
-            meter(newAddr, WM, d[0].Id);
             down("1");
             select(d[0].Id);
 
+            // No meter answers at the new address yet; recorded again, it is read there.
             Assert.Null(cc.saveManulAddress(newAddr, d[0].Id));
             waitDone();
+            meter(newAddr, WM, d[0].Id);
+            select(d[0].Id);
+            record();
 
             Assert.Equal(MeasureStatus.Ok, d[0].Mo.MeasureStatus);
             Assert.Equal(newAddr, d[0].Mo.NewAddrRF);
             Assert.Equal(d[0].Id, d[0].Mo.DeviceID);
+            select(d[0].Id);
             press("goDown");
             Assert.Contains(mainValues(), v => v[0] == "Ostatní");
             Assert.Contains(mainValues(), v => v[0] == newAddr && v[1] == "Změna RF adresy");
+
+            // A service command goes to the new address too.
+            press("goUp");
+            select(d[0].Id);
+            MethodInfo forService = typeof(ControllContext).GetMethod("setArrayListForService", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.Equal(new[] { newAddr }, ((ArrayList)forService.Invoke(cc, new object[] { shown() })).Cast<string>());
         }
 
         [Fact]

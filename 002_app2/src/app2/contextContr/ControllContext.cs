@@ -664,7 +664,7 @@ namespace app2.contextContr{
                         ((DeviceMO)allDevicesDMO_HT[deviceID]).MeasureStatus != MeasureStatus.Error_AddrId &&
                         ((DeviceMO)allDevicesDMO_HT[deviceID]).MeasureStatus != MeasureStatus.Error_RfAddr &&
                         checkReadPlaceAvail(deviceID, considerReadPlace)){
-                        resultAL.Add(((DeviceMO)allDevicesDMO_HT[deviceID]).AddressRF);
+                        resultAL.Add(string.IsNullOrEmpty(((DeviceMO)allDevicesDMO_HT[deviceID]).NewAddrRF)?((DeviceMO)allDevicesDMO_HT[deviceID]).AddressRF:((DeviceMO)allDevicesDMO_HT[deviceID]).NewAddrRF);
                         ((DeviceMO)allDevicesDMO_HT[deviceID]).MeasureStatus = MeasureStatus.Attempted;
                     }
                 }
@@ -708,7 +708,7 @@ namespace app2.contextContr{
             foreach(AddrMO amo in listTemp){
                 foreach(string s in amo.DevicesHT.Keys){
                     if(checkStateMeasureAvail(s)&& checkReadPlaceAvail(s, considerReadPlace)){
-                        resultAL.Add(((DeviceMO)allDevicesDMO_HT[s]).AddressRF);
+                        resultAL.Add(string.IsNullOrEmpty(((DeviceMO)allDevicesDMO_HT[s]).NewAddrRF)?((DeviceMO)allDevicesDMO_HT[s]).AddressRF:((DeviceMO)allDevicesDMO_HT[s]).NewAddrRF);
                         ((DeviceMO)allDevicesDMO_HT[s]).MeasureStatus = MeasureStatus.Attempted;
                     }
                 }
@@ -1017,7 +1017,7 @@ namespace app2.contextContr{
                         if(((DeviceMO)allDevicesDMO_HT[AppContext.InstanceAC.DeviceNumber]).MeasureStatus < MeasureStatus.Exported &&
                             ((DeviceMO)allDevicesDMO_HT[AppContext.InstanceAC.DeviceNumber]).MeasureStatus != MeasureStatus.Error_AddrId &&
                             ((DeviceMO)allDevicesDMO_HT[AppContext.InstanceAC.DeviceNumber]).MeasureStatus != MeasureStatus.Error_RfAddr){
-                            cmdAL2.Add(((DeviceMO)allDevicesDMO_HT[AppContext.InstanceAC.DeviceNumber]).AddressRF);
+                            cmdAL2.Add(string.IsNullOrEmpty(((DeviceMO)allDevicesDMO_HT[AppContext.InstanceAC.DeviceNumber]).NewAddrRF)?((DeviceMO)allDevicesDMO_HT[AppContext.InstanceAC.DeviceNumber]).AddressRF:((DeviceMO)allDevicesDMO_HT[AppContext.InstanceAC.DeviceNumber]).NewAddrRF);
                         }
                     }
                     break;
@@ -1050,7 +1050,7 @@ namespace app2.contextContr{
                     if(((DeviceMO)allDevicesDMO_HT[s]).MeasureStatus < MeasureStatus.Exported &&
                         ((DeviceMO)allDevicesDMO_HT[s]).MeasureStatus != MeasureStatus.Error_AddrId &&
                         ((DeviceMO)allDevicesDMO_HT[s]).MeasureStatus != MeasureStatus.Error_RfAddr){
-                        cmdAL2.Add(((DeviceMO)allDevicesDMO_HT[s]).AddressRF);
+                        cmdAL2.Add(string.IsNullOrEmpty(((DeviceMO)allDevicesDMO_HT[s]).NewAddrRF)?((DeviceMO)allDevicesDMO_HT[s]).AddressRF:((DeviceMO)allDevicesDMO_HT[s]).NewAddrRF);
                     }
                 }
                 return cmdAL2;
@@ -2139,6 +2139,7 @@ Hashtable htNotes = new Hashtable();
             
             appContext.StateCurrent = StateScreen.StreetNames;
             mainPanel.infoWindowSet("");
+            streetNamesLV.Dock = System.Windows.Forms.DockStyle.Fill;
             centerPanel.Controls.Add(streetNamesLV);
             // Width -2 makes the last column fill the remaining space.
             streetNamesLV.Columns[streetNamesLV.Columns.Count-1].Width = -2;
