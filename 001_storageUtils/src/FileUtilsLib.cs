@@ -509,9 +509,10 @@ namespace storageUtils
 		/// </summary>
 		public static bool storeBytes(FileInfo fi, Byte[] data)
 		{
+			FileStream fs = null;
 			try
 			{
-				FileStream fs = new FileStream(fi.FullName, FileMode.Create);
+				fs = new FileStream(fi.FullName, FileMode.Create);
 				fs.Write(data, 0, data.Length);
 				fs.Flush();
 				fs.Close();
@@ -529,6 +530,13 @@ namespace storageUtils
 			catch (Exception)
 			{
 			}
+			finally
+			{
+				if (fs != null)
+				{
+					fs.Close();
+				}
+			}
 			return false;
 		}
 
@@ -539,7 +547,7 @@ namespace storageUtils
 			try
 			{
 				fs = fi.OpenRead();
-				// The cast limits files to int range, so anything past 2 GB breaks here; a single
+				// The cast limits files to int range, so a file past 2 GB gives null; a single
 				// Read may return fewer bytes than asked, and the rest of the array then stays
 				// zero.
 				int iLength = (int)fs.Length;
@@ -557,6 +565,13 @@ namespace storageUtils
 				}
 			}
 			catch (IOException)
+			{
+				if (fs != null)
+				{
+					fs.Close();
+				}
+			}
+			catch (OverflowException)
 			{
 				if (fs != null)
 				{
@@ -704,7 +719,7 @@ namespace storageUtils
 		public static bool addToImport(String data)
 		{
 			FileInfo fi_importDat = new FileInfo(prepareManageImported().FullName + Path.DirectorySeparatorChar + "imports.dat");
-			return storeStringNewFile(fi_importDat, data);
+			return storeStringAppendFile(fi_importDat, data);
 		}
 
 		/// <summary>
@@ -765,9 +780,8 @@ namespace storageUtils
 
 		private static String getTimeRecordLog()
 		{
-			// hh is a 12-hour clock with no AM/PM, so 09:05:07 and 21:05:07 on 3 Feb 2024 both
-			// give 24_02_03__09_05_07__.
-			return String.Format("{0:yy_MM_dd__hh_mm_ss__}", DateTime.Now);
+			// HH is the 24-hour clock, so 21:05:07 on 3 Feb 2024 gives 24_02_03__21_05_07__.
+			return String.Format("{0:yy_MM_dd__HH_mm_ss__}", DateTime.Now);
 		}
 
 		/// <summary>
