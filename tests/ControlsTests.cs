@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -420,6 +421,35 @@ namespace app2.Tests
                 }
                 cc.Properties.setProperty("exportsForIcon", AppContext.InstanceAC.ExportIconSettingsList.ToString());
                 panel.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ProgressPanelShowsEveryJobOfALaterRunWithMoreJobs()
+        {
+            MainPanel mp = TestApp.Start().MainPanel;
+            DisplayStateMyI panel = mp.createProgressDisplayPanel_old();
+            try
+            {
+                StateHolderMy first = new StateHolderMy(2, 0);
+                mp.setProgressDisplayPanel_old(first);
+                first.startJob(1, "první");
+                panel.updateMy(first);
+
+                StateHolderMy second = new StateHolderMy(3, 0);
+                mp.setProgressDisplayPanel_old(second);
+                for (int i = 0; i < 3; i++)
+                {
+                    second.startJob(i, "druhý" + i);
+                }
+                panel.updateMy(second);
+
+                Label[][] rows = (Label[][])panel.GetType().GetField("labelA", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
+                Assert.Equal(new[] { "druhý0", "druhý1", "druhý2" }, rows.Select(r => r[0].Text));
+            }
+            finally
+            {
+                mp.removeProgressDisplayPanel();
             }
         }
 

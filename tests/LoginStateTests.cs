@@ -137,7 +137,7 @@ namespace app2.Tests
             ls.loginPerform("Náchod_ML", "x");
             Assert.Equal("Náchod", AppContext.InstanceAC.LOGIN_USERNAME);
             ls.loginPerform("meter_ml.xml.bin", "x");
-            Assert.Equal("meter_ml", AppContext.InstanceAC.LOGIN_USERNAME);
+            Assert.Equal("meter", AppContext.InstanceAC.LOGIN_USERNAME);
             Assert.Equal("Špatné heslo nebo soubor", Get<Label>(ls, "infoLB").Text);
         }
 
@@ -169,7 +169,7 @@ namespace app2.Tests
             ls.loginPerform(fi.Name, "heslo");
             Assert.True(cc.MainPanel.Visible);
             Assert.False(ls.Visible);
-            Assert.Equal("lipova_ML", AppContext.InstanceAC.LOGIN_USERNAME);
+            Assert.Equal("lipova", AppContext.InstanceAC.LOGIN_USERNAME);
             Assert.Equal(StateScreen.Filter, AppContext.InstanceAC.StateCurrent);
             Assert.Equal("Seznam plánovaných odečtů byl úspěšně nahrán", InfoWindow(cc));
             Assert.Equal("Lipová", Get<ComboBox>(cc, "streetNameCB").SelectedItem);
@@ -280,6 +280,8 @@ namespace app2.Tests
             Click(cc, "goUp");
             ComboBox readPlaces = Get<ComboBox>(cc.MainPanel, "listBox");
             Assert.Contains("sklep", readPlaces.Items.Cast<object>().Select(o => o.ToString()));
+            // Filling that list reads nothing, so it marks nothing as attempted.
+            Assert.Equal(MeasureStatus.NotMeasured, ((DeviceMO)cc.AllDevicesDMO_HT["L2000002"]).MeasureStatus);
             note.PerformClick();
             place.PerformClick();
             Assert.Equal(0, devices.Columns[4].Width);
@@ -326,6 +328,12 @@ namespace app2.Tests
                 // With another password the state cannot be read back.
                 AppContext.InstanceAC.LOGIN_PASSWORD = "jine";
                 Assert.False((bool)Call(cc, "restoreDevicesOffline", saved[0]));
+
+                // A save that cannot be written keeps the one before it.
+                Read(cc, "L2000005", 8197);
+                Directory.CreateDirectory(Path.Combine(FileUtilsContext.MeasureDataMeasuresSave, "stav_all_2"));
+                Assert.False(cc.saveMeasures());
+                Assert.True(File.Exists(saved[0].FullName));
             }
             finally
             {

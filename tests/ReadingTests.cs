@@ -412,6 +412,10 @@ namespace app2.Tests
             AppContext.InstanceAC.CommPort = "COM99";
             com7.PerformClick();
             Assert.Equal("COM7", AppContext.InstanceAC.CommPort);
+            // Opening the first menu lists the ports again and keeps the choice.
+            typeof(MenuItem).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(cc.MainPanel.Menu.MenuItems[0], new object[] { EventArgs.Empty });
+            Assert.True(menuItems(cc.MainPanel.Menu.MenuItems).First(m => m.Text == "COM7").Checked);
+            Assert.Equal("COM7", AppContext.InstanceAC.CommPort);
 
             // No adapter on the chosen port: the check stops the reading.
             AppContext.InstanceAC.CommPort = "COM99";
@@ -460,6 +464,22 @@ namespace app2.Tests
             select(d[0].Id);
             MethodInfo forService = typeof(ControllContext).GetMethod("setArrayListForService", BindingFlags.NonPublic | BindingFlags.Instance);
             Assert.Equal(new[] { newAddr }, ((ArrayList)forService.Invoke(cc, new object[] { shown() })).Cast<string>());
+        }
+
+        [Fact]
+        public void ReadingWithAnIdNotInTheListIsKeptWithoutId()
+        {
+            Dev[] d = login("1");
+            // The device took the unknown id its meter sent (what the mismatch dialog's OK does).
+            d[0].Mo.setNewID("N" + d[0].Id);
+            string measures = storageUtils.FileUtilsContext.MeasureDataMeasures;
+            int noId = Directory.Exists(measures) ? Directory.GetFiles(measures, "*_noID_*").Length : 0;
+
+            // Its next reading, as the reading worker hands it over.
+            Dictionary<string, string> values = new Dictionary<string, string> { { "C.1", "N" + d[0].Id }, { "F.F", "00" }, { "1.8.0", "00012.345*m3" } };
+            cc.setPerformedMeasure(values, "RED4WM010", null, Convert.ToUInt32(d[0].Addr).ToString("x"));
+
+            Assert.Equal(noId + 1, Directory.GetFiles(measures, "*_noID_*").Length);
         }
 
         [Fact]

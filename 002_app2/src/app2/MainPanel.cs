@@ -842,9 +842,8 @@ namespace app2
 
 		/// <summary>
 		/// Rebuilds the port submenu from scratch. The detect and auto-check items always come
-		/// first, followed by one entry per port. AppContext.CommPort is overwritten on each
-		/// iteration, so it ends as the last port the RF library reports (the serial ports, then the
-		/// adapter's). With no ports it is left unchanged.
+		/// first, followed by one entry per port the RF library reports (the serial ports, then the
+		/// adapter's). The entry of AppContext.CommPort, the port chosen, keeps its check mark.
 		/// </summary>
 		private void checkComPorts()
 		{
@@ -868,7 +867,7 @@ namespace app2
                 mi.Click += comSelect_Click;
 				commPortsA.Add(mi);
 				commPortMI.MenuItems.Add(mi);
-                AppContext.InstanceAC.CommPort = port;
+                mi.Checked = port.Equals(AppContext.InstanceAC.CommPort);
 			}
 		}
 
@@ -1107,8 +1106,10 @@ namespace app2
 				if(c is NumInput || (c.Tag != null && c.Tag.ToString().Equals("removable")))
 				{
 					manualMeasurePanel.Controls.Remove(c);
+					c.Dispose();
 				}
 			}
+			manaulMeasureLabelL.Clear();
 			
 			int position = 0;
 
@@ -1268,9 +1269,9 @@ namespace app2
 		{
 			if(progressDisplayPanelMy != null)
 			{
-				if(this.Controls.Contains(progressDisplayPanelMy))
+				if(centerPanel.Controls.Contains(progressDisplayPanelMy))
 				{
-					centerPanel.Controls.Remove(manualMeasurePanel);
+					centerPanel.Controls.Remove(progressDisplayPanelMy);
 					enableButtons();
 				}
 			}
@@ -1281,10 +1282,10 @@ namespace app2
 
 		public void OnPaint2(object sender, PaintEventArgs e)
 		{
-			IntPtr wHandle = this.Handle;
-			Graphics gr = Graphics.FromHdc(wHandle);
+			Graphics gr = e.Graphics;
 			Brush brush = new SolidBrush(Color.Violet);
 			gr.FillEllipse(brush, 50, 50, 100, 100);
+			brush.Dispose();
 
 		}
 		#endregion
@@ -1503,20 +1504,23 @@ namespace app2
 			}
 
 			/// <summary>
-			/// The label grid is allocated once, sized by the TotalJobs of the first holder. Later
-			/// holders reuse it after the old texts are blanked.
+			/// The label grid is allocated for the TotalJobs of the first holder. Later holders
+			/// reuse it after the old texts are blanked, and a holder with more jobs grows it by the
+			/// missing rows.
 			/// </summary>
 			internal void setStateHolder(StateHolderMy stateHolderMy)
 			{
 				savingInProgress = true;
 
 				this.stateHolderMy = stateHolderMy;
+				lastCurrentJob = 0;
 				if(labelA == null)
 				{
 					labelA = new Label [stateHolderMy.TotalJobs] [];
 					setLabels(0);
 				}else
 				{
+					int builtRows = labelA.Length;
 					for(int i= 0; i < labelA.Length; i++)
 					{
 						for(int j = 0; j < labelsAWidth; j++)
@@ -1524,7 +1528,11 @@ namespace app2
 							labelA[i][j].Text = null;
 						}
 					}
-					setLabels(labelA.Length);
+					if(builtRows < stateHolderMy.TotalJobs)
+					{
+						Array.Resize(ref labelA, stateHolderMy.TotalJobs);
+					}
+					setLabels(builtRows);
 				}
 
 

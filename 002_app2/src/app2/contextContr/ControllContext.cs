@@ -55,6 +55,8 @@ namespace app2.contextContr{
 
         bool showingAll;
         bool measureInProgress;
+        // Set while the read-place list collects addresses, so that nothing is marked Attempted.
+        bool collectOnly;
 
         AppContext.ExportSpecificDelegate exportSpecificDelegate_DS = new AppContext.ExportSpecificDelegate(app2.dataManipulation.FileUtils.measuresSimpleToSingleFile);
         AppContext.ExportSpecificDelegate exportSpecificDelegate_DSCM = new AppContext.ExportSpecificDelegate(app2.dataManipulation.FileUtils.measuresSimpleToMultipleFile);
@@ -219,25 +221,25 @@ namespace app2.contextContr{
         }
 
         /// <summary>
-        /// Takes a suffix "_ML", "_ml" or "_Ml" off the login, then anything from the first '.'
-        /// onward. For example "novak.x_ML" becomes "novak". The result names the user's files.
+        /// Takes anything from the first '.' onward off the login, then a suffix "_ML", "_ml" or
+        /// "_Ml". For example "novak_ML.xml" becomes "novak". The result names the user's files.
         /// Returns null when validation of the list file throws.
         /// </summary>
         public XmlDocument loginPass(string loginTmp, string passTmp, string filePath){
             InstanceCC.MeasureListFI = new FileInfo(filePath);
 
             string loginErr = loginTmp;
-            if(loginErr.EndsWith("_ML") || loginErr.EndsWith("_ml") ||loginErr.EndsWith("_Ml")){
-                if(loginErr.Length > 3){
-                    loginErr = loginErr.Substring(0, loginErr.Length-3);
-                }
-            }
 
             string passErr = passTmp;
             int indexOf;
             // A '.' at position 0 is kept, because only indexes above 0 cut.
             if((indexOf = loginErr.IndexOf('.'))>0){
                 loginErr = loginErr.Substring(0, indexOf    );
+            }
+            if(loginErr.EndsWith("_ML") || loginErr.EndsWith("_ml") ||loginErr.EndsWith("_Ml")){
+                if(loginErr.Length > 3){
+                    loginErr = loginErr.Substring(0, loginErr.Length-3);
+                }
             }
             AppContext.InstanceAC.LOGIN_USERNAME = loginErr;
             AppContext.InstanceAC.LOGIN_PASSWORD = passErr;
@@ -665,7 +667,9 @@ namespace app2.contextContr{
                         ((DeviceMO)allDevicesDMO_HT[deviceID]).MeasureStatus != MeasureStatus.Error_RfAddr &&
                         checkReadPlaceAvail(deviceID, considerReadPlace)){
                         resultAL.Add(string.IsNullOrEmpty(((DeviceMO)allDevicesDMO_HT[deviceID]).NewAddrRF)?((DeviceMO)allDevicesDMO_HT[deviceID]).AddressRF:((DeviceMO)allDevicesDMO_HT[deviceID]).NewAddrRF);
-                        ((DeviceMO)allDevicesDMO_HT[deviceID]).MeasureStatus = MeasureStatus.Attempted;
+                        if(!collectOnly){
+                            ((DeviceMO)allDevicesDMO_HT[deviceID]).MeasureStatus = MeasureStatus.Attempted;
+                        }
                     }
                 }
                 return resultAL;
@@ -709,7 +713,9 @@ namespace app2.contextContr{
                 foreach(string s in amo.DevicesHT.Keys){
                     if(checkStateMeasureAvail(s)&& checkReadPlaceAvail(s, considerReadPlace)){
                         resultAL.Add(string.IsNullOrEmpty(((DeviceMO)allDevicesDMO_HT[s]).NewAddrRF)?((DeviceMO)allDevicesDMO_HT[s]).AddressRF:((DeviceMO)allDevicesDMO_HT[s]).NewAddrRF);
-                        ((DeviceMO)allDevicesDMO_HT[s]).MeasureStatus = MeasureStatus.Attempted;
+                        if(!collectOnly){
+                            ((DeviceMO)allDevicesDMO_HT[s]).MeasureStatus = MeasureStatus.Attempted;
+                        }
                     }
                 }
             }
@@ -893,11 +899,11 @@ namespace app2.contextContr{
         /// <summary>
         /// Toggles the tree view. The selected node's path ("street\number\flat\device") fills the
         /// context. A shorter path stops at the missing part through the IndexOutOfRange catch, and
-        /// i tells which list to show.
+        /// i tells which list to show; with no node selected that is the filter.
         /// </summary>
         public void turnOnTV(object obj, EventArgs ea){
             if(appContext.TreeViewEnabled){
-                string[] names = centerTV.SelectedNode.FullPath.Split('\\');
+                string[] names = centerTV.SelectedNode == null ? new string[0] : centerTV.SelectedNode.FullPath.Split('\\');
                 int i = 0;
                 try{
                     appContext.StreetName = names[0]; i++;
@@ -1034,9 +1040,11 @@ namespace app2.contextContr{
                     AdapterCheck.InstanceAC.initServiceCmd(cmd, centerPanel, cmdAL2);
                     setTempValLV(cmdAL2);
                 }else{
+                    measureInProgress = false;
                     mainPanel.enableButtons();
                 }
             }else{
+                measureInProgress = false;
                 mainPanel.enableButtons();
                 mainPanel.infoWindowAdd("V kontextu nejsou žádná měřidla. Servisní povely je možné provádět pouze pro jedno měřidlo, či skupinu měřidel na jedné adrese");
             }
@@ -1265,11 +1273,17 @@ namespace app2.contextContr{
 
         /// <summary>
         /// Collects the distinct read places of the devices under the current context, without
-        /// read-place filtering. Returns null when there are none.
+        /// read-place filtering and without marking them Attempted. Returns null when there are
+        /// none.
         /// </summary>
         private ArrayList getUniqueNotesUnderAddress(){
             ArrayList alNotes, resAL;
-            alNotes = setArrayListForMeasure(false);
+            collectOnly = true;
+            try{
+                alNotes = setArrayListForMeasure(false);
+            }finally{
+                collectOnly = false;
+            }
             if(alNotes != null){
                 string noteTemp;
 Hashtable htNotes = new Hashtable();
@@ -2498,6 +2512,12 @@ Hashtable htNotes = new Hashtable();
             // maps it back to the key, so "RED4WM010.v20" resolves to "RED4WM010". The key then
             // picks which code holds the device ID.
             string correspondingIDKey = getIfModifiedID(deviceType, AppContext.InstanceAC.DeviceIdHT);
+            // A type that matches no configured key has no ID code: the reading is kept as a
+            // reading without ID.
+            if(correspondingIDKey == null){
+                FileUtils.storeMeasureNoID(dictionaryMO, mainPanel);
+                return;
+            }
             string deviceCodeID = ((string)AppContext.InstanceAC.DeviceIdHT[correspondingIDKey]).Trim();
             deviceType = correspondingIDKey;
 
@@ -2569,6 +2589,7 @@ Hashtable htNotes = new Hashtable();
                         existingHT = (Dictionary<string,string>)allDevicesDataHT[deviceID];
                     }else{
                         FileUtils.storeMeasureNoID(dictionaryMO, mainPanel);
+                        return;
                     }
 
 
@@ -2576,6 +2597,7 @@ Hashtable htNotes = new Hashtable();
             }catch(Exception){
 
                 FileUtils.storeMeasureNoID(dictionaryMO, mainPanel);
+                return;
             }
 
             // Statuses at or below Exported count as already read, so a second reading is refused
@@ -2586,7 +2608,7 @@ Hashtable htNotes = new Hashtable();
             }else{
                 // Any earlier values are cleared before the new ones are copied in. Adding a key
                 // that is already present would throw.
-                if(existingHT.Count>1){
+                if(existingHT.Count>0){
                     existingHT.Clear();
                 }
                 foreach(string s in dictionaryMO.Keys){
@@ -3100,13 +3122,17 @@ Hashtable htNotes = new Hashtable();
         }
         
         /// <summary>
-        /// Saves to the base path plus the device count, for example "...save_" + 42. Then it
-        /// deletes the previous save file if its name differs, so only one state file per base path
-        /// remains.
+        /// Saves to the base path plus the device count, for example "...save_" + 42. Once that
+        /// succeeded it deletes the previous save file if its name differs, so only one state file
+        /// per base path remains.
         /// </summary>
         private bool storeAppStatus(XmlDocument xmlDoc, MainPanel mp, int devCount){
             FileInfo fiSaveMsPath = new FileInfo(AppContext.InstanceAC.SaveStateBasePath+devCount);
             bool retVal = FileUtils.storeXml(fiSaveMsPath, xmlDoc, mainPanel);
+            // A failed write keeps the previous file and its name.
+            if(!retVal){
+                return retVal;
+            }
 
             //delete original file
             try{
@@ -3216,7 +3242,7 @@ Hashtable htNotes = new Hashtable();
                                     FileInfo fileTemp = FileUtils.checkAllDirsForFile(tempStr);
                                     if(fileTemp != null){
                                         tempStr = FileUtils.getFile(fileTemp);
-                                        if(tempStr.StartsWith("<?")){
+                                        if(tempStr != null && tempStr.StartsWith("<?")){
                                             //ok file retrieved
                                             dmo.restore(tempStr);
                                             devRestored++;
@@ -3653,7 +3679,7 @@ Hashtable htNotes = new Hashtable();
                 idErrScheme = deviceScheme[i].Split(';');
 
                 finCodeValueArray = new string[(idErrScheme.Length-1)/2][];
-                for(int j = 1; j<idErrScheme.Length; j++){
+                for(int j = 1; j<idErrScheme.Length-1; j++){
                     // j is stepped twice per pass, so j/2 indexes pair 0, 1, and so on.
                     finCodeValueArray[j/2] = new string[2]{idErrScheme[j++].Trim(), idErrScheme[j].Trim()};
                 }
@@ -3840,13 +3866,16 @@ Hashtable htNotes = new Hashtable();
             }
             string username = AppContext.InstanceAC.LOGIN_USERNAME;
             try{
-                StreamWriter sw = new StreamWriter(FileUtilsLib.prepareMeasureDataMeasuresExport_NEW().FullName+System.IO.Path.DirectorySeparatorChar+"test_"+username+"_vsechnyOdecty_"+string.Format("{0:dd_MM_yyyy_HH\\hmm\\mss\\s}",DateTime.Now)+".txt");
-                string doc = FileUtils.measuresSimpleToSingleFile(allDevicesDMO_HT, MeasureStatus.ServiceCmdOK, statusListNotReadToExport, (StateHolderMy)null);
-                sw.Write(doc);
-                sw.Flush();
-                sw.Close();
+                using(StreamWriter sw = new StreamWriter(FileUtilsLib.prepareMeasureDataMeasuresExport_NEW().FullName+System.IO.Path.DirectorySeparatorChar+"test_"+username+"_vsechnyOdecty_"+string.Format("{0:dd_MM_yyyy_HH\\hmm\\mss\\s}",DateTime.Now)+".txt")){
+                    string doc = FileUtils.measuresSimpleToSingleFile(allDevicesDMO_HT, MeasureStatus.ServiceCmdOK, statusListNotReadToExport, (StateHolderMy)null);
+                    sw.Write(doc);
+                    sw.Flush();
+                    sw.Close();
+                }
 
-            }catch(Exception){}
+            }catch(Exception e){
+                FileUtilsLib.logMeasureApp("CC.testCheckEndReadAndExport: "+e.Message);
+            }
         }
 
 

@@ -41,8 +41,7 @@ namespace app2.loginProcess
 
 
         /// <summary>
-        /// Only the container is disposed here; the brush, bitmap and dialogs held in fields are
-        /// not released by this method.
+        /// Releases the container, the brush, the bitmap and the file dialog held in fields.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -51,6 +50,12 @@ namespace app2.loginProcess
                 if (components != null)
                 {
                     components.Dispose();
+                }
+                brush.Dispose();
+                bmp.Dispose();
+                if (openMlD != null)
+                {
+                    openMlD.Dispose();
                 }
             }
             base.Dispose(disposing);
@@ -293,13 +298,12 @@ namespace app2.loginProcess
         }
 
         /// <summary>
-        /// TextBox.Text returns an empty string rather than null, so this guard lets empty input
-        /// through to validation.
+        /// An empty file name or password stops here with a message; TextBox.Text is never null.
         /// </summary>
         private void loginPerform()
         {
             string loginStr, passwordStr;
-            if ((loginStr = loginTB.Text) == null || (passwordStr = passwordTB.Text) == null)
+            if (String.IsNullOrEmpty(loginStr = loginTB.Text) || String.IsNullOrEmpty(passwordStr = passwordTB.Text))
             {
                 infoLB.Text = "Musíte zadat jméno a heslo";
                 return;
@@ -330,23 +334,13 @@ namespace app2.loginProcess
         }
 
         /// <summary>
-        /// Derives the user name from the file name: an "_ML" suffix in any of the three listed
-        /// casings is dropped, then everything from the first dot on. Example: "meter_ml.xml.bin"
-        /// stays whole (the suffix check fails on ".bin"), then becomes "meter_ml".
+        /// Derives the user name from the file name: everything from the first dot on is dropped,
+        /// then an "_ML" suffix in any of the three listed casings. Example: "meter_ml.xml.bin"
+        /// becomes "meter_ml", then "meter".
         /// </summary>
         private XmlDocument loginPass(String loginTmp, String passTmp)
         {
             loginName = loginTmp;
-            //strip _ml if needed
-            if (loginName.EndsWith("_ML") || loginName.EndsWith("_ml") || loginName.EndsWith("_Ml"))
-            {
-                // Length above 3 keeps a name that is only the suffix from being cut to an empty
-                // string.
-                if (loginName.Length > 3)
-                {
-                    loginName = loginName.Substring(0, loginName.Length - 3);
-                }
-            }
             password = passTmp;
             
             //Strip cvs
@@ -356,6 +350,16 @@ namespace app2.loginProcess
             if ((cvsTI = loginName.IndexOf('.')) > 0)
             {
                 loginName = loginName.Substring(0, cvsTI);
+            }
+            //strip _ml if needed
+            if (loginName.EndsWith("_ML") || loginName.EndsWith("_ml") || loginName.EndsWith("_Ml"))
+            {
+                // Length above 3 keeps a name that is only the suffix from being cut to an empty
+                // string.
+                if (loginName.Length > 3)
+                {
+                    loginName = loginName.Substring(0, loginName.Length - 3);
+                }
             }
 
             // Credentials are stored globally before validation, so they stay set even when
@@ -388,6 +392,10 @@ namespace app2.loginProcess
         private void selectFile()
         {
             string filePath = "empty";
+            if (openMlD != null)
+            {
+                openMlD.Dispose();
+            }
             openMlD = new OpenFileDialog();
             openMlD.InitialDirectory = ControllContext.InstanceCC.Properties.getProperty("default_ml_dir");
             if (String.IsNullOrEmpty(openMlD.InitialDirectory))
@@ -409,10 +417,10 @@ namespace app2.loginProcess
                 ControllContext.InstanceCC.Properties.setProperty("default_ml_dir", measureFileInfo.Directory.FullName);
                 loginTB.Text = measureFileInfo.Name;
             }
-            else
+            else if (ControllContext.InstanceCC.MeasureListFI == null)
             {
-                // Cancelling the dialog exits the whole application, including when it is reopened
-                // from the "Nový soubor" menu.
+                // Cancelling the first dialog exits the application; cancelled from the "Nový
+                // soubor" menu, it keeps the file chosen earlier.
                 Application.Exit();
             }
         }
