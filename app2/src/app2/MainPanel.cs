@@ -406,11 +406,11 @@ namespace app2
 		/// </summary>
 		public void disableListBox()
 		{
-			ArrayList adapterIDs = (ArrayList) listBox.DataSource;
+			ArrayList readPlaces = (ArrayList) listBox.DataSource;
 
-			if(adapterIDs!=null)
+			if(readPlaces!=null)
 			{
-				adapterIDs.Clear();
+				readPlaces.Clear();
 			}
 
 			listBox.Hide();
@@ -1552,7 +1552,7 @@ namespace app2
 				int width = this.Width;
 				int labelWidth = 60;
 				
-				int devCountSize = width - 40;
+				int rowWidth = width - 40;
 				int jobLabelHeight = 16; 
 				int progessLabelHeight = 60;
 				
@@ -1565,7 +1565,7 @@ namespace app2
 				Label label;
 				
 				panel = getHeader();
-				panel.Width = devCountSize;
+				panel.Width = rowWidth;
 
 				panel.Height = jobLabelHeight + progessLabelHeight + 10;
 				panel.Location = new Point(0, 0);
@@ -1612,7 +1612,7 @@ namespace app2
 					label.BackColor = Color.BurlyWood;
 
 					
-					label.Width = devCountSize - 20;
+					label.Width = rowWidth - 20;
 					label.Height = progessLabelHeight;
 					label.Location = new Point(10, jobLabelHeight + 10);
 					
@@ -1623,7 +1623,7 @@ namespace app2
 					panel.Controls.Add(label);
 					
 					
-					panel.Width = devCountSize + 50;
+					panel.Width = rowWidth + 50;
 					panel.Height = jobLabelHeight + progessLabelHeight + 10;
 					panel.Anchor = AnchorStyles.Left|AnchorStyles.Right;
 					panel.Location = new Point(0, (jobLabelHeight + progessLabelHeight + 10) * (i+1));
@@ -1647,7 +1647,7 @@ namespace app2
 
 				int labelWidth = 300;
 				
-				int devCountSize = width - 30;
+				int rowWidth = width - 30;
 				int jobLabelHeight = 20; 
 				int progessLabelHeight = 40;
 
@@ -1687,7 +1687,7 @@ namespace app2
 				label.BackColor = Color.LightCoral;
 
 
-				label.Width = devCountSize;
+				label.Width = rowWidth;
 				label.Height = progessLabelHeight;
 				label.Location = new Point(5, jobLabelHeight + 10);
 
@@ -1697,7 +1697,7 @@ namespace app2
 				panel.Controls.Add(label);
 
 
-				panel.Width = devCountSize;
+				panel.Width = rowWidth;
 				panel.Height = jobLabelHeight + progessLabelHeight + 10;
 				panel.Location = new Point(0, 0);
 

@@ -353,11 +353,11 @@ namespace app2.contextContr
         {
             private CheckBox checkbox;
             private ExporadDataDelegate exporadDataDelegate;
-            private string aa;
+            private string message;
             public string Message
             {
-                get { return aa; }
-                set { aa = value; }
+                get { return message; }
+                set { message = value; }
             }
 
             public ExportSettingItem(ExporadDataDelegate exporadDataDelegate, string message, bool checkboxChecked) {
@@ -503,7 +503,7 @@ namespace app2.contextContr
         private SettingsData settingTimeWarning;
         private SettingsData settingBackFlow;
         private SettingsData settingConsumpDiff;
-        private SettingsData settingRitnRem;
+        private SettingsData settingWmRemoved;
 
         public bool TreeViewEnabled
         {
@@ -558,7 +558,7 @@ namespace app2.contextContr
             settingTimeWarning = new SettingsData(WARN_TIME_WARNING_MINUTES_DIFFERENCE, CODE_TIME_WARNING);
             settingBackFlow = new SettingsData(WARN_BACK_FLOW, CODE_BACK_FLOW);
             settingConsumpDiff = new SettingsData(WARN_CONSUMPTION_DIFF, CODE_CONSUMPTION_DIFF);
-            settingRitnRem = new SettingsData(WARN_WM_REMOVED_TIME, CODE_WMREMOVED);
+            settingWmRemoved = new SettingsData(WARN_WM_REMOVED_TIME, CODE_WMREMOVED);
             AllowMaxResetCMD = false;
             nfi = new NumberFormatInfo();
             nfi.NumberDecimalSeparator = ".";
@@ -839,7 +839,7 @@ namespace app2.contextContr
             get { return passwdMD5Crypt; }
         }
 
-        public byte[] PaswdMD5Hash
+        public byte[] PasswdSHA1Hash
         {
             get { return passwdSHA1Hash; }
         }
@@ -899,8 +899,8 @@ namespace app2.contextContr
 
         public SettingsData SettingWmRemoved
         {
-            get { return settingRitnRem; }
-            set { settingRitnRem = value; }
+            get { return settingWmRemoved; }
+            set { settingWmRemoved = value; }
         }
 
         public STR_PARAM ParamTime

@@ -228,21 +228,21 @@ namespace app2.contextContr{
         public XmlDocument loginPass(string loginTmp, string passTmp, string filePath){
             InstanceCC.MeasureListFI = new FileInfo(filePath);
 
-            string loginErr = loginTmp;
+            string userName = loginTmp;
 
-            string passErr = passTmp;
+            string password = passTmp;
             int indexOf;
             // A '.' at position 0 is kept, because only indexes above 0 cut.
-            if((indexOf = loginErr.IndexOf('.'))>0){
-                loginErr = loginErr.Substring(0, indexOf    );
+            if((indexOf = userName.IndexOf('.'))>0){
+                userName = userName.Substring(0, indexOf    );
             }
-            if(loginErr.EndsWith("_ML") || loginErr.EndsWith("_ml") ||loginErr.EndsWith("_Ml")){
-                if(loginErr.Length > 3){
-                    loginErr = loginErr.Substring(0, loginErr.Length-3);
+            if(userName.EndsWith("_ML") || userName.EndsWith("_ml") ||userName.EndsWith("_Ml")){
+                if(userName.Length > 3){
+                    userName = userName.Substring(0, userName.Length-3);
                 }
             }
-            AppContext.InstanceAC.LOGIN_USERNAME = loginErr;
-            AppContext.InstanceAC.LOGIN_PASSWORD = passErr;
+            AppContext.InstanceAC.LOGIN_USERNAME = userName;
+            AppContext.InstanceAC.LOGIN_PASSWORD = password;
             string loginCodedSHA1 = Convert.ToBase64String(CryptoUtils.getSHA1Hash(loginTmp));
             string passwordCodedSHA1 = Convert.ToBase64String(CryptoUtils.getSHA1Hash(passTmp));
 
@@ -1277,17 +1277,17 @@ namespace app2.contextContr{
         /// none.
         /// </summary>
         private ArrayList getUniqueNotesUnderAddress(){
-            ArrayList alNotes, resAL;
+            ArrayList addrRFAL, resAL;
             collectOnly = true;
             try{
-                alNotes = setArrayListForMeasure(false);
+                addrRFAL = setArrayListForMeasure(false);
             }finally{
                 collectOnly = false;
             }
-            if(alNotes != null){
+            if(addrRFAL != null){
                 string noteTemp;
 Hashtable htNotes = new Hashtable();
-                foreach(string addrRF in alNotes){
+                foreach(string addrRF in addrRFAL){
                     // The lookup is by RF address. allDevicesAddr_HT has leading zeros trimmed, so
                     // an address stored with them finds no device here.
                     devMOTemp = ((DeviceMO)allDevicesAddr_HT[addrRF]);
@@ -2386,7 +2386,7 @@ Hashtable htNotes = new Hashtable();
         /// so two households with the same flat number stay apart.
         /// </summary>
         private void initHTs(){
-        string num,fName,nameSurname, strName;
+        string num,fNum,nameSurname, strName;
             streetNameHT = new Hashtable(); //all
             string num_flat;
             Hashtable street_num, num_flat_dev;
@@ -2395,11 +2395,11 @@ Hashtable htNotes = new Hashtable();
             foreach(AddrMO amo in measureListHT.Values){
                 strName = amo.StreetName;
                 num = amo.StreetNumber;
-                fName = amo.FlatNumber;
+                fNum = amo.FlatNumber;
                 nameSurname = amo.LastName;
                 
                 sb.Remove(0, sb.Length);
-                sb.Append(fName+"_"+nameSurname);
+                sb.Append(fNum+"_"+nameSurname);
                 num_flat = sb.ToString();
                 if(!streetNameHT.ContainsKey(strName)){
                     street_num = new Hashtable();
@@ -2975,7 +2975,7 @@ Hashtable htNotes = new Hashtable();
         /// this same layout, so element and attribute names must stay in step.
         /// </summary>
         public bool saveMeasures(){
-            XmlElement xmlBackup, xmlDevices, xmlDevice, xmlAttemptsD, xmlFailCmdsD;
+            XmlElement xmlBackup, xmlDevices, xmlDevice, xmlLastExportReport;
             XmlAttribute xmlAttr;
             XmlDocument xmlDoc = new XmlDocument();
             int devCount = 0;
@@ -2987,9 +2987,9 @@ Hashtable htNotes = new Hashtable();
             xmlDoc.AppendChild(xmlBackup);
 
             if(!string.IsNullOrEmpty(AppContext.InstanceAC.LastExportReport)){
-                xmlAttemptsD = xmlDoc.CreateElement("lastExportReport");
-                xmlAttemptsD.AppendChild(xmlDoc.CreateTextNode(AppContext.InstanceAC.LastExportReport));
-                xmlBackup.AppendChild(xmlAttemptsD);
+                xmlLastExportReport = xmlDoc.CreateElement("lastExportReport");
+                xmlLastExportReport.AppendChild(xmlDoc.CreateTextNode(AppContext.InstanceAC.LastExportReport));
+                xmlBackup.AppendChild(xmlLastExportReport);
             }
 
             xmlDevices = xmlDoc.CreateElement("devices");
@@ -3093,16 +3093,16 @@ Hashtable htNotes = new Hashtable();
                 }
 
                 if(devMOTemp.ErrUserManipD_past != null && devMOTemp.ErrUserManipD_past.Count>0){
-                    XmlElement errErrUserManipPastXe = xmlDoc.CreateElement("errUserManipD_past");
+                    XmlElement errUserManipPastXe = xmlDoc.CreateElement("errUserManipD_past");
 
                     foreach(string code in devMOTemp.ErrUserManipD_past.Keys){
                         XmlElement errUserManipErrXe = xmlDoc.CreateElement("errUserManip");
                         xmlAttr = xmlDoc.CreateAttribute("desc"); xmlAttr.Value = devMOTemp.ErrUserManipD_past[code];
                         errUserManipErrXe.Attributes.Append(xmlAttr);
                         errUserManipErrXe.AppendChild(xmlDoc.CreateCDataSection(code));
-                        errErrUserManipPastXe.AppendChild(errUserManipErrXe);
+                        errUserManipPastXe.AppendChild(errUserManipErrXe);
                     }
-                    xmlDevice.AppendChild(errErrUserManipPastXe);
+                    xmlDevice.AppendChild(errUserManipPastXe);
                 }
                 
                 // The file name is stored as the element's text node. Restore reads it as the last
@@ -3157,7 +3157,7 @@ Hashtable htNotes = new Hashtable();
             XmlAttribute childAttr;
 
             XmlNodeList tempL;
-            string tempStr, currentChildAl;
+            string tempStr, deviceId;
             uint devRestored = 0;
             int tempInt;
             DateTime lastSaved;
@@ -3196,9 +3196,9 @@ Hashtable htNotes = new Hashtable();
                     
                     foreach(XmlNode devEl in tempL){
                         childEl = (XmlElement)devEl;
-                        currentChildAl = childEl.GetAttribute("id");
-                        if(!string.IsNullOrEmpty(currentChildAl) && allDevicesDMO_HT.ContainsKey(currentChildAl)){
-                            DeviceMO dmo = (DeviceMO)allDevicesDMO_HT[currentChildAl];
+                        deviceId = childEl.GetAttribute("id");
+                        if(!string.IsNullOrEmpty(deviceId) && allDevicesDMO_HT.ContainsKey(deviceId)){
+                            DeviceMO dmo = (DeviceMO)allDevicesDMO_HT[deviceId];
                             dmo.clearData();
 
                             tempStr = childEl.GetAttribute("attempts");
@@ -3373,7 +3373,7 @@ Hashtable htNotes = new Hashtable();
         private bool trashFilesFromSavedState(string xmlDocumentString){
             XmlNodeList tempL;
             XmlElement childEl;
-            string tempStr, currentChildAl;
+            string tempStr, deviceId;
 
             List<FileInfo> fileInfos = new List<FileInfo>();
             XmlDocument doc = new XmlDocument();
@@ -3384,8 +3384,8 @@ Hashtable htNotes = new Hashtable();
             
             foreach(XmlNode devEl in tempL){
                 childEl = (XmlElement)devEl;
-                currentChildAl = childEl.GetAttribute("id");
-                if(!string.IsNullOrEmpty(currentChildAl) && allDevicesDMO_HT.ContainsKey(currentChildAl)){
+                deviceId = childEl.GetAttribute("id");
+                if(!string.IsNullOrEmpty(deviceId) && allDevicesDMO_HT.ContainsKey(deviceId)){
                     
                     if(childEl.HasChildNodes){
                         if(!string.IsNullOrEmpty(tempStr=childEl.LastChild.Value)){

@@ -59,7 +59,7 @@ namespace app2.dataManipulation{
                 return text;
             }
             try{
-                return decode(CryptoUtils.decrypt(data, AppContext.InstanceAC.PasswdCrypt, AppContext.InstanceAC.PaswdMD5Hash));
+                return decode(CryptoUtils.decrypt(data, AppContext.InstanceAC.PasswdCrypt, AppContext.InstanceAC.PasswdSHA1Hash));
             }catch(Exception e){
                 FileUtilsLib.logMeasureApp("FU.getFile "+fi.Name+": "+e.Message);
             }
@@ -94,7 +94,7 @@ namespace app2.dataManipulation{
                     data = ms.ToArray();
                 }
                 if(!isEncryptionOff()){
-                    data = CryptoUtils.encrypt(data, AppContext.InstanceAC.PasswdCrypt, AppContext.InstanceAC.PaswdMD5Hash);
+                    data = CryptoUtils.encrypt(data, AppContext.InstanceAC.PasswdCrypt, AppContext.InstanceAC.PasswdSHA1Hash);
                 }
                 if(FileUtilsLib.storeBytes(fi, data)){
                     return true;

@@ -257,14 +257,14 @@ namespace app2.loginProcess
             // Construction is deferred to load: the form's controls, menu and the file picker are
             // built only after the user confirms the device clock, so declining closes the form
             // with no controls ever created.
-            DialogResult httpProtocolD = MessageBox.Show("Odpovídá skutečné datum zde uvednenému?\r\n" + DateTime.Now.ToString() + "\r\nPokud ne, doporučuje se nastavit správný čas v zařízení/počítači před spuštěním aplikace", "Kontrola času", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
-            if (httpProtocolD == DialogResult.Yes)
+            DialogResult timeCheckRes = MessageBox.Show("Odpovídá skutečné datum zde uvednenému?\r\n" + DateTime.Now.ToString() + "\r\nPokud ne, doporučuje se nastavit správný čas v zařízení/počítači před spuštěním aplikace", "Kontrola času", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
+            if (timeCheckRes == DialogResult.Yes)
             {
                 // InitializeComponent ends by calling selectFile, so the file dialog opens here,
                 // before the form is first shown.
                 InitializeComponent();
             }
-            else if (httpProtocolD == DialogResult.No)
+            else if (timeCheckRes == DialogResult.No)
             {
                 this.Close();
                 Application.Exit();
@@ -343,13 +343,13 @@ namespace app2.loginProcess
             loginName = loginTmp;
             password = passTmp;
             
-            //Strip cvs
+            //strip everything from the first dot
 
-            int cvsTI;
+            int dotIndex;
             // A dot at index 0 is ignored, so ".bin" keeps its full name.
-            if ((cvsTI = loginName.IndexOf('.')) > 0)
+            if ((dotIndex = loginName.IndexOf('.')) > 0)
             {
-                loginName = loginName.Substring(0, cvsTI);
+                loginName = loginName.Substring(0, dotIndex);
             }
             //strip _ml if needed
             if (loginName.EndsWith("_ML") || loginName.EndsWith("_ml") || loginName.EndsWith("_Ml"))

@@ -191,20 +191,20 @@ namespace app2.utils
             {
                 if (AppContext.ERR_USER_CHECK_NON_ZERO.ContainsKey(devMOTemp.DeviceType))
                 {
-                    System.Collections.Generic.Dictionary<String, String> nanZeroMapTemp = AppContext.ERR_USER_CHECK_NON_ZERO[devMOTemp.DeviceType];
+                    System.Collections.Generic.Dictionary<String, String> nonZeroMapTemp = AppContext.ERR_USER_CHECK_NON_ZERO[devMOTemp.DeviceType];
 
-                    if (nanZeroMapTemp != null)
+                    if (nonZeroMapTemp != null)
                     {
                         String measureTempStr;
 
-                        foreach ( String measureID in nanZeroMapTemp.Keys)
+                        foreach ( String measureID in nonZeroMapTemp.Keys)
                         {
                             if (devMOTemp.MeasureValues.ContainsKey(measureID))
                             {
                                 measureTempStr = devMOTemp.MeasureValues[measureID];
                                 if (measureTempStr.Split('*')[0].IndexOfAny(AppContext.FILTER_NON_ZERO) > -1)
                                 {
-                                    devMOTemp.addErrUserManip(measureTempStr, nanZeroMapTemp[measureID]+"("+measureID+")");
+                                    devMOTemp.addErrUserManip(measureTempStr, nonZeroMapTemp[measureID]+"("+measureID+")");
                                     retB = false;
                                 }
                             }
