@@ -848,7 +848,6 @@ namespace app2
 		private void checkComPorts()
 		{
 			
-			ArrayList comPorts = new ArrayList();
 			this.commPortsA.Clear();
 			this.commPortMI.MenuItems.Clear();
 			this.commPortMI.MenuItems.Add(comPortDetectMI);

@@ -287,7 +287,7 @@ namespace app2.contextContr{
                 case "record":
                     mainPanel.disableButtons();
                     measureInProgress = true;
-                    mainPanel.infoWindowSet(AppContext.BOTTON_INFO_REC_START.ToString());
+                    mainPanel.infoWindowSet(AppContext.BOTTON_INFO_REC_START);
                     
                     
                     // Buttons stay disabled while the reading runs. They are re-enabled right away
@@ -703,11 +703,9 @@ namespace app2.contextContr{
         /// place, and marks each one Attempted.
         /// </summary>
         private ArrayList getAddressForMeasure(bool considerReadPlace){
-            ArrayList resultAL = new ArrayList(); new ArrayList();
+            ArrayList resultAL = new ArrayList();
             List<AddrMO> listTemp = getAddrMO(appContext.StreetName, appContext.StreetNumber, appContext.FlatNumber, appContext.LastName);
             
-            string readPlace = mainPanel.getSelectedFromListBox();
-            int readPlaceId = mainPanel.getSelectedIndexFromListBox();
 
             foreach(AddrMO amo in listTemp){
                 foreach(string s in amo.DevicesHT.Keys){
@@ -1959,8 +1957,6 @@ Hashtable htNotes = new Hashtable();
         }
         
         private void displayDevices(){
-            string sName = appContext.StreetName;
-            string sNum = appContext.StreetNumber;
             
             if(centerPanel.Controls[0].GetType().ToString().Trim().Equals("app2.customGui.MyListView1")){
                 MyListView1 flatLV = (MyListView1)centerPanel.Controls[0];
@@ -1976,7 +1972,7 @@ Hashtable htNotes = new Hashtable();
                 string s;
                 Dictionary<string, string> temp;
                 foreach(string key in flat_device.Keys){
-                    s = (string)key;
+                    s = key;
                     temp = (Dictionary<string, string>)flat_device[key];
                     if(showingAll || (int)((DeviceMO)allDevicesDMO_HT[s]).MeasureStatus >= (int)MeasureStatus.Exported){
                         devicesLV.AddData(s, ((DeviceMO)allDevicesDMO_HT[s]).MeasureType,((DeviceMO)allDevicesDMO_HT[s]).MeasureStatus.ToString(), ((DeviceMO)allDevicesDMO_HT[s]).NoteP, ((DeviceMO)allDevicesDMO_HT[s]).ReadPlace);
@@ -2144,7 +2140,7 @@ Hashtable htNotes = new Hashtable();
                     containUserManipErr_local = containUserManipErr_local || amo.ContainUserManipErr;
                 }
                 if(showingAll || devicesDone_local != devicesAll_local){
-                    streetNamesLV.AddData(street, amoL.Count>0?((AddrMO)amoL[0]).Town:"", devicesDone_local+" / "+devicesAll_local);
+                    streetNamesLV.AddData(street, amoL.Count>0?amoL[0].Town:"", devicesDone_local+" / "+devicesAll_local);
                     streetNamesLV.Items[itemCounter].BackColor = setColorListState(devicesDone_local, devicesAll_local, containsErr_local, containUserManipErr_local);
                     itemCounter++;
                 }
@@ -2191,11 +2187,9 @@ Hashtable htNotes = new Hashtable();
         }
 
         private Dictionary<string, string> findDictionary(){
-            Dictionary<string,string> retVal = null;
                 foreach(string key in allDevicesDataHT.Keys){
                     if((((DeviceMO)allDevicesDataHT[key]).MeasureStatus == MeasureStatus.NotMeasured)){
-                        retVal=(Dictionary<string,string>)allDevicesDataHT[key];
-                        return retVal;
+                        return (Dictionary<string,string>)allDevicesDataHT[key];
                     }
                 } 
                 return null;
@@ -2446,13 +2440,11 @@ Hashtable htNotes = new Hashtable();
         /// </summary>
         private void initDevicesDs(){
             Hashtable flatHt;
-            AddrMO amo;
-            foreach(AddrMO amoTmp in measureListHT.Values){
-                amo = amoTmp;
+            foreach(AddrMO amo in measureListHT.Values){
                 flatHt = amo.getDevicesHT();
                 string val;
                 foreach(string key in flatHt.Keys){
-                    val =(string)key;
+                    val =key;
                     ((DeviceMO)allDevicesDMO_HT[val]).MeasureValues= (Dictionary<string, string>)flatHt[key];
                     allDevicesLocationHT.Add(val , amo);
                     allDevicesDataHT.Add(val, flatHt[key]);
@@ -2529,7 +2521,7 @@ Hashtable htNotes = new Hashtable();
             // ID (a manual re-address), the stored device takes the ID just read but keeps its old
             // ID as the lookup key.
             if(string.IsNullOrEmpty(originalID)){
-                deviceID = (string)dictionaryMO[deviceCodeID];
+                deviceID = dictionaryMO[deviceCodeID];
                 
                 // An ID starting with "RA" that is not in the list is replaced by the ID held for
                 // the RF address, so the reading still lands on a listed device.
@@ -2537,7 +2529,7 @@ Hashtable htNotes = new Hashtable();
                     deviceID = ((DeviceMO)allDevicesAddr_HT[Convert.ToUInt32(addrRF_hex, 16).ToString()]).DeviceID;
                 }
             }else{
-                ((DeviceMO)allDevicesDMO_HT[originalID]).setNewID((string)dictionaryMO[deviceCodeID]); //need to change id
+                ((DeviceMO)allDevicesDMO_HT[originalID]).setNewID(dictionaryMO[deviceCodeID]); //need to change id
                 deviceID = originalID;
             }
 
@@ -2894,7 +2886,7 @@ Hashtable htNotes = new Hashtable();
                     try{
                         if(devMo.MeasureValues.ContainsKey(code[0])){
                             // Values look like "0012*m3"; only the part before '*' is tested.
-                            if(((string)devMo.MeasureValues[code[0]]).Split('*')[0].IndexOfAny(AppContext.FILTER_NON_ZERO)>-1){
+                            if(devMo.MeasureValues[code[0]].Split('*')[0].IndexOfAny(AppContext.FILTER_NON_ZERO)>-1){
                                 devMo.addErrCodes(code[0]);
                             }
                         }
@@ -3412,8 +3404,7 @@ Hashtable htNotes = new Hashtable();
         /// or ChangedRF).
         /// </summary>
         public Dictionary<string, string> getMeasureDictionary(string deviceID){
-            Dictionary<string, string> retVal = null;
-            retVal = (Dictionary<string, string>)allDevicesDataHT[deviceID];
+            Dictionary<string, string> retVal = (Dictionary<string, string>)allDevicesDataHT[deviceID];
             if((((DeviceMO)allDevicesDMO_HT[deviceID]).MeasureStatus == MeasureStatus.Ok)||(((DeviceMO)allDevicesDMO_HT[deviceID]).MeasureStatus == MeasureStatus.ChangedRF)){
                 MessageBox.Show("Měřák je již odečten");
                 retVal = null;
@@ -3867,7 +3858,7 @@ Hashtable htNotes = new Hashtable();
             string username = AppContext.InstanceAC.LOGIN_USERNAME;
             try{
                 using(StreamWriter sw = new StreamWriter(FileUtilsLib.prepareMeasureDataMeasuresExport_NEW().FullName+System.IO.Path.DirectorySeparatorChar+"test_"+username+"_vsechnyOdecty_"+string.Format("{0:dd_MM_yyyy_HH\\hmm\\mss\\s}",DateTime.Now)+".txt")){
-                    string doc = FileUtils.measuresSimpleToSingleFile(allDevicesDMO_HT, MeasureStatus.ServiceCmdOK, statusListNotReadToExport, (StateHolderMy)null);
+                    string doc = FileUtils.measuresSimpleToSingleFile(allDevicesDMO_HT, MeasureStatus.ServiceCmdOK, statusListNotReadToExport, null);
                     sw.Write(doc);
                     sw.Flush();
                     sw.Close();

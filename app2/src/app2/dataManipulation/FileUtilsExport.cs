@@ -163,7 +163,7 @@ namespace app2.dataManipulation{
                 if(dmo.FailCmdD != null){
                     foreach(Redas.All.ClassLibrary.Comunication.RedasMeter.eCommand cmd in dmo.FailCmdD.Keys){
                         sb.Append(first ? "" : ", ").Append(AppContext.RedasCmdDesc.ContainsKey(cmd) ? AppContext.RedasCmdDesc[cmd] : cmd.ToString());
-                        if(!string.IsNullOrEmpty(Convert.ToString(dmo.FailCmdD[cmd]))){
+                        if(!string.IsNullOrEmpty(dmo.FailCmdD[cmd])){
                             sb.Append(" (").Append(dmo.FailCmdD[cmd]).Append(")");
                         }
                         first = false;

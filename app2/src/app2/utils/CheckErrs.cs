@@ -84,7 +84,7 @@ namespace app2.utils
                                 tempFl1 = tempFl2;
                                 tempFl2 = float.Parse(devMOTemp.MeasureValues[tempKey2].Split(new char[] { '*' })[0],AppContext.InstanceAC.NFI);
 
-                                if (tempFl2 - tempFl1 > (float)AppContext.InstanceAC.SettingConsumpDiff.ActualVal / 1000f)
+                                if (tempFl2 - tempFl1 > AppContext.InstanceAC.SettingConsumpDiff.ActualVal / 1000f)
                                 {
                                     devMOTemp.addErrUserManip(tempFl2 - tempFl1 + " (" + tempKey2 + " - " + tempKey1 + ")", "Veliký rozdíl spotřeby");
                                     return false;
@@ -120,7 +120,7 @@ namespace app2.utils
                         {
                             tempFl2 = float.Parse(devMOTemp.MeasureValues[tempKey2].Split(new char[] { '*' })[0],AppContext.InstanceAC.NFI);
                             // The threshold is in thousandths, the same as the consumption check.
-                            if (tempFl2 > (float)AppContext.InstanceAC.SettingBackFlow.ActualVal / 1000f)
+                            if (tempFl2 > AppContext.InstanceAC.SettingBackFlow.ActualVal / 1000f)
                             {
                                 devMOTemp.addErrUserManip(devMOTemp.MeasureValues[tempKey2] + " (" + tempKey2 + ")", "Veliký zpětný průtok");
                                 return false;
