@@ -23,8 +23,8 @@ namespace app2.contextContr{
         
         class ControllContext{
         const char PROP_SEPARATOR = ';';
-        const RedasMeter.eCommand CMD_CLEAR_MAX = (RedasMeter.eCommand)0x21;
-        const RedasMeter.eCommand CMD_CLEAR_TAMPER = (RedasMeter.eCommand)0x31;
+        const RedasMeter.eCommand CMD_CLEAR_MAX = RedasMeter.eCommand.CMD_NULOVANI_MAX_S1;
+        const RedasMeter.eCommand CMD_CLEAR_TAMPER = RedasMeter.eCommand.CMD_CLRTAM;
         public static int DEF_WIDTH =  440;
         public static int DEF_HEIGHT =  400;       
         static ControllContext instance = null;
