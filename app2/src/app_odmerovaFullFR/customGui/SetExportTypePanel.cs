@@ -16,13 +16,13 @@ namespace app_odmerovaFullFR.customGui
     /// </summary>
     class SetExportTypePanel : System.Windows.Forms.Form
     {
-        System.Collections.Generic.List<AppContext.ExportSettingItem> exportLangMappingL;
+        System.Collections.Generic.List<AppContext.ExportSettingItem> exportIconSettingsL;
         Button closeB;
 
         public SetExportTypePanel(
-            System.Collections.Generic.List<AppContext.ExportSettingItem> exportLangMappingL)
+            System.Collections.Generic.List<AppContext.ExportSettingItem> exportIconSettingsL)
         {
-            this.exportLangMappingL = exportLangMappingL;
+            this.exportIconSettingsL = exportIconSettingsL;
             initPanel();
         }
 
@@ -51,7 +51,7 @@ namespace app_odmerovaFullFR.customGui
 
             CheckBox chbox;
 
-            foreach (AppContext.ExportSettingItem item in exportLangMappingL)
+            foreach (AppContext.ExportSettingItem item in exportIconSettingsL)
             {
                 chbox = item.getCheckBox();
                 // Checkboxes are stacked 40 pixels apart from the top, so from the eighth item on
@@ -64,7 +64,7 @@ namespace app_odmerovaFullFR.customGui
 
         private void saveAndCloseB_Click(object sender, EventArgs e)
         {
-            ControllContext.InstanceCC.Properties.setProperty("exportsForIcon", exportLangMappingL.ToString());
+            ControllContext.InstanceCC.Properties.setProperty("exportsForIcon", exportIconSettingsL.ToString());
             this.Close();
             return;
         }
